@@ -1,0 +1,82 @@
+using System;
+using System.Text;
+using Briraria.Bellaria.Crypto.Client.Core.Enums;
+
+namespace Briraria.Bellaria.Crypto.Client.Core.DTOs.Requests;
+
+/// <summary>
+/// Specifies a request for getting the certificate list information (chain).
+/// </summary>
+internal sealed record GetListCertInfoRequestDto : RequestBase
+{
+    private string _SenderCertId = string.Empty;
+    private bool _NeedExtraction;
+
+    public GetListCertInfoRequestDto() => Mode = BellariaModeEnum.GetCertificateInfoMultiple;
+
+    /// <summary>
+    /// Indicates the type the record is compared by for equality.
+    /// </summary>
+    protected override Type EqualityContract => typeof(GetListCertInfoRequestDto);
+
+    /// <summary>
+    /// Indicates a certificate CERT_ID in the certificate store.
+    /// </summary>
+    public string SenderCertId
+    {
+        get => _SenderCertId;
+        set => _SenderCertId = value;
+    }
+
+    /// <summary>
+    /// Indicates a certificate extraction from the certificate store instead of getting by the CERT_ID.
+    /// </summary>
+    public bool NeedExtraction
+    {
+        get => _NeedExtraction;
+        set => _NeedExtraction = value;
+    }
+
+    public override string ToString()
+    {
+        var builder = new StringBuilder();
+
+        builder.Append(nameof(GetListCertInfoRequestDto));
+        builder.Append(" { ");
+        if (PrintMembers(builder))
+            builder.Append(' ');
+        builder.Append('}');
+
+
+        return builder.ToString();
+    }
+
+    protected override bool PrintMembers(StringBuilder builder)
+    {
+        if (base.PrintMembers(builder))
+            builder.Append(", ");
+
+        builder.Append("SenderCertId = ");
+        builder.Append(SenderCertId);
+        builder.Append(", NeedExtraction = ");
+        builder.Append(NeedExtraction.ToString());
+
+        return true;
+    }
+
+    public override int GetHashCode()
+    {
+        return (((base.GetHashCode() * -1521134295) + System.Collections.Generic.EqualityComparer<string>.Default.GetHashCode(_SenderCertId)) * -1521134295) + System.Collections.Generic.EqualityComparer<bool>.Default.GetHashCode(_NeedExtraction);
+    }
+
+    public bool Equals(GetListCertInfoRequestDto? other)
+    {
+        return (object)this == other || (base.Equals((RequestBase?)other) && System.Collections.Generic.EqualityComparer<string>.Default.Equals(_SenderCertId, other._SenderCertId) && System.Collections.Generic.EqualityComparer<bool>.Default.Equals(_NeedExtraction, other._NeedExtraction));
+    }
+
+    private GetListCertInfoRequestDto(GetListCertInfoRequestDto original) : base(original)
+    {
+        _SenderCertId = original._SenderCertId;
+        _NeedExtraction = original._NeedExtraction;
+    }
+}

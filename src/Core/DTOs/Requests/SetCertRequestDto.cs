@@ -1,0 +1,13 @@
+using System.Text.Json.Serialization;
+using Briraria.Bellaria.Crypto.Client.Core.Enums;
+using Briraria.Bellaria.Crypto.Common;
+using Briraria.Bellaria.Crypto.Common.Extensions;
+
+namespace Briraria.Bellaria.Crypto.Client.Core.DTOs.Requests;
+
+internal sealed record SetCertRequestDto : RequestBase
+{
+    public SetCertRequestDto() => Mode = BellariaModeEnum.SetCertificateV2;
+
+    private SetCertRequestDto(SetCertRequestDto original) : base(original) {}
+}
