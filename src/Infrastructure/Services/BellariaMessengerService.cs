@@ -4,7 +4,6 @@ using System.Text;
 using System.Text.Json;
 using Briraria.Bellaria.Crypto.Client.Application.Interfaces;
 using Briraria.Bellaria.Crypto.Client.Core.DTOs;
-using Briraria.Bellaria.Crypto.Client.Core.DTOs.Requests.Sign;
 using Briraria.Bellaria.Crypto.Client.Core.DTOs.Responses;
 using Briraria.Bellaria.Crypto.Client.Core.Enums;
 using Briraria.Bellaria.Crypto.Client.Core.Extensions;

@@ -58,10 +58,10 @@ namespace Briraria.Bellaria.Crypto.Client.Infrastructure.Services
         private ConnectionPointInfo? LoadConnectionPointInfo(string protocol)
         {
             var serviceRegInfo = LoadServiceRegInfo();
-            if (serviceRegInfo?.ConnectionPoints == null)
+            if (serviceRegInfo?.connectionPoints == null)
                 return null;
 
-            return serviceRegInfo.ConnectionPoints
+            return serviceRegInfo.connectionPoints
                 .Where(p => string.Equals(p.Protocol, protocol, StringComparison.OrdinalIgnoreCase))
                 .OrderByDescending(p => !string.IsNullOrEmpty(p.AccessToken))
                 .FirstOrDefault();

@@ -1,7 +1,5 @@
 using System.Text.Json.Serialization;
 using Briraria.Bellaria.Crypto.Client.Core.Enums;
-using Briraria.Bellaria.Crypto.Client.Core.Mapping;
-using Briraria.Bellaria.Crypto.Common.Extensions;
 
 namespace Briraria.Bellaria.Crypto.Client.Core.DTOs.Requests;
 
