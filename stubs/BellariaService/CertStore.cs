@@ -50,6 +50,7 @@ internal sealed class CertStore
     private IEnumerable<(string Store, X509Certificate2 Cert)> Entries() =>
         _locations.Values.SelectMany(stores => stores.SelectMany(s => s.Value.Select(c => (s.Key, c))));
 
+    /// <summary>Все сертификаты в порядке установки.</summary>
     public X509Certificate2[] All()
     {
         lock (_lock)
@@ -98,7 +99,7 @@ internal sealed class CertStore
                 return existing;
 
             string store = cert.HasPrivateKey ? "My"
-                : cert.SubjectName.RawData.AsSpan().SequenceEqual(cert.IssuerName.RawData) ? "Root"
+                : IsSelfSigned(cert) ? "Root"
                 : cert.Extensions.OfType<X509BasicConstraintsExtension>().Any(b => b.CertificateAuthority) ? "CA"
                 : "AddressBook";
             LocationOf(location)[store].Add(cert);
@@ -161,19 +162,33 @@ internal sealed class CertStore
     }
 
     /// <summary>
-    /// Строит цепочку с доверием только к хранилищам Root этого сервиса; промежуточные берутся из всех хранилищ
+    /// Строит цепочку с доверием только к хранилищам Root этого сервиса. Издатели подбираются заранее по имени
+    /// и по подписи (одноимённых сертификатов с разными ключами в тестах бывает много) из всех хранилищ
     /// и из <paramref name="extra"/>. Отзыв не проверяется.
     /// </summary>
     public ChainResult Validate(X509Certificate2 cert, IEnumerable<X509Certificate2>? extra = null)
     {
+        var pool = All().Reverse().Concat(extra ?? []).ToList();
+        var issuers = new List<X509Certificate2>();
+        for (var current = cert; issuers.Count < 8 && !IsSelfSigned(current);)
+        {
+            var byName = pool.Where(c => c.SubjectName.RawData.AsSpan().SequenceEqual(current.IssuerName.RawData)).ToList();
+            var next = byName.FirstOrDefault(c => SignedBy(current, c)) ?? byName.FirstOrDefault();
+            if (next == null || issuers.Any(i => i.Thumbprint == next.Thumbprint))
+                break;
+            issuers.Add(next);
+            if (!SignedBy(current, next))
+                break;
+            current = next;
+        }
+
+        var roots = Roots().Select(r => r.Thumbprint).ToHashSet();
         var chain = new X509Chain();
         chain.ChainPolicy.TrustMode = X509ChainTrustMode.CustomRootTrust;
         chain.ChainPolicy.RevocationMode = X509RevocationMode.NoCheck;
         chain.ChainPolicy.DisableCertificateDownloads = true;
-        chain.ChainPolicy.CustomTrustStore.AddRange(Roots());
-        chain.ChainPolicy.ExtraStore.AddRange(All());
-        if (extra != null)
-            chain.ChainPolicy.ExtraStore.AddRange(extra.ToArray());
+        chain.ChainPolicy.CustomTrustStore.AddRange(issuers.Prepend(cert).Where(c => roots.Contains(c.Thumbprint)).ToArray());
+        chain.ChainPolicy.ExtraStore.AddRange(issuers.ToArray());
 
         bool ok = chain.Build(cert);
         var path = chain.ChainElements.Select(e => Prefer(e.Certificate)).ToArray();
@@ -187,6 +202,23 @@ internal sealed class CertStore
             : string.Join("; ", chain.ChainStatus.Select(s => s.StatusInformation.Trim()).Where(s => s.Length > 0).Distinct()) is { Length: > 0 } t ? t
             : ((X509ChainStatusFlags)code).ToString();
         return new ChainResult(code, text, path, codes);
+    }
+
+    private static bool IsSelfSigned(X509Certificate2 cert) =>
+        cert.SubjectName.RawData.AsSpan().SequenceEqual(cert.IssuerName.RawData);
+
+    /// <summary>Подписан ли сертификат ключом <paramref name="issuer"/>.</summary>
+    private static bool SignedBy(X509Certificate2 cert, X509Certificate2 issuer)
+    {
+        try
+        {
+            var (tbs, algorithm, signature) = Asn.SplitSigned(cert.RawData);
+            return KeyOps.HashOfSignatureOid(algorithm) is { } hash && KeyOps.VerifyData(issuer, tbs.Span, signature, hash);
+        }
+        catch (Exception e) when (e is CryptographicException or ServiceException or System.Formats.Asn1.AsnContentException)
+        {
+            return false;
+        }
     }
 
     private static long Flags(IEnumerable<X509ChainStatus> statuses) =>

@@ -1,4 +1,4 @@
-// Заглушка (стенд-ин) криптосервиса для тестов и примера: хэши, подписи ключами сертификатов, AES, разбор входных форматов.
+// Заглушка (stand-in) криптосервиса для тестов и примера: хэши, подписи ключами сертификатов, AES, разбор входных форматов.
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using System.Text;

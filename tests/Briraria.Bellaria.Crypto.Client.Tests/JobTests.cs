@@ -126,10 +126,13 @@ public sealed class JobTests(ServiceFixture service)
     [Fact]
     public async Task Job08_ParseCertificate_DoesNotInstall()
     {
-        var cert = Assert.Single(await _client.ParseCertDefaultDnFormatAsync(Pki.OtherCa.RawData));
+        using var parsed = new CertificateRequest("CN=Parsed Only", ECDsa.Create(), HashAlgorithmName.SHA256)
+            .CreateSelfSigned(DateTimeOffset.UtcNow, DateTimeOffset.UtcNow.AddDays(1));
 
-        Assert.Contains("Other CA", cert.Subject);
-        Assert.Equal(Pki.OtherCa.SerialNumber, cert.Serial, ignoreCase: true);
+        var cert = Assert.Single(await _client.ParseCertDefaultDnFormatAsync(parsed.RawData));
+
+        Assert.Contains("Parsed Only", cert.Subject);
+        Assert.Equal(parsed.SerialNumber, cert.Serial, ignoreCase: true);
         Assert.Null(await _client.GetCertInfoAsync(cert.CertId));
     }
 
