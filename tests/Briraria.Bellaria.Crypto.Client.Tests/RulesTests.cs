@@ -181,8 +181,8 @@ public class CertInfoDtoExtensionsTests
             SubjectTags = "2.5.4.3=Leaf\r\n1.2.643.100.3=12345678901",
             PublicKey = "0440AB",
             PublicKeyParams = "0500",
-            PublicKeyAlg = "RSA (1.2.840.113549.1.1.1)",
-            PublicKeyHashAlgs = "sha256 (2.16.840.1.101.3.4.2.1)\r\nsha512 (2.16.840.1.101.3.4.2.3)",
+            PublicKeyAlg = "ГОСТ Р 34.10-2012 для ключей подписи (1.2.643.7.1.1.1.1)",
+            PublicKeyHashAlgs = "ГОСТ Р 34.11-2012 256 бит (1.2.643.7.1.1.2.2)\r\nГОСТ Р 34.11-2012 512 бит (1.2.643.7.1.1.2.3)",
             SignatureAlg = "1.2.840.113549.1.1.11",
             RawData = Convert.ToBase64String(new byte[] { 1, 2, 3 }),
             Extensions =
@@ -208,9 +208,9 @@ public class CertInfoDtoExtensionsTests
         Assert.Equal("Org, LLC", cert.OIDIssuer["2.5.4.10"]);
         Assert.Equal("12345678901", cert.SubjectTags["1.2.643.100.3"]);
         Assert.Empty(cert.IssuerTags);
-        Assert.Equal("1.2.840.113549.1.1.1", cert.PublicKeyInfo.AlgorithmOid.Value);
+        Assert.Equal("1.2.643.7.1.1.1.1", cert.PublicKeyInfo.AlgorithmOid.Value);
         Assert.Equal(("0440AB", "0500"), (cert.PublicKeyInfo.Key, cert.PublicKeyInfo.Parameters));
-        Assert.Equal(new[] { "2.16.840.1.101.3.4.2.1", "2.16.840.1.101.3.4.2.3" }, cert.HashAlgorithms.Select(o => o.Value));
+        Assert.Equal(new[] { "1.2.643.7.1.1.2.2", "1.2.643.7.1.1.2.3" }, cert.HashAlgorithms.Select(o => o.Value));
         Assert.Equal("1.2.840.113549.1.1.11", cert.SignAlgorithm.Value);
         Assert.Equal(new byte[] { 1, 2, 3 }, cert.RawData);
 

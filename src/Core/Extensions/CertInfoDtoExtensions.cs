@@ -203,7 +203,7 @@ namespace Briraria.Bellaria.Crypto.Client.Core.Extensions
                     // Ищем открывающую скобку
                     int parenIndex = item.IndexOf(" (", StringComparison.Ordinal);
                     string? oidString = parenIndex > 0 ?
-                        item[..parenIndex] : item;
+                        item[(parenIndex + 2)..].TrimEnd(')') : item;
 
                     if (!string.IsNullOrEmpty(oidString))
                     {
@@ -234,7 +234,7 @@ namespace Briraria.Bellaria.Crypto.Client.Core.Extensions
                 int parenIndex = publicKeyAlg.IndexOf(" (", StringComparison.Ordinal);
                 if (parenIndex > 0)
                 {
-                    oid = new Oid(publicKeyAlg[..parenIndex]);
+                    oid = new Oid(publicKeyAlg[(parenIndex + 2)..].TrimEnd(')'));
                 }
                 else
                 {
