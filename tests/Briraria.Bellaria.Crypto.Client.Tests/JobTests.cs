@@ -146,7 +146,7 @@ public sealed class JobTests(ServiceFixture service)
         cms.CheckSignature(verifySignatureOnly: true);
         Assert.Equal(Pki.User.Thumbprint, cms.SignerInfos[0].Certificate!.Thumbprint);
 
-        await Assert.ThrowsAsync<NeedCertException>(() => SignAsync(Data, "0000"));
+        Assert.Equal("0000", (await Assert.ThrowsAsync<NeedCertException>(() => SignAsync(Data, "0000"))).CertId);
     }
 
     [Fact]
@@ -263,7 +263,8 @@ public sealed class JobTests(ServiceFixture service)
 
         var encrypted = await ReadAsync(await _client.EncryptAsync(new MemoryStream(Data), senderId, [recipientId]));
 
-        Assert.Contains(recipientId, await _client.ListEncryptionRecipientsAsync(new MemoryStream(encrypted)));
+        Assert.Equal(new[] { recipientId, senderId }.Order(),
+            (await _client.ListEncryptionRecipientsAsync(new MemoryStream(encrypted))).Order());
         Assert.Equal(Data, await ReadAsync(await _client.DecryptAsync(new MemoryStream(encrypted), recipientId)));
     }
 
@@ -320,6 +321,10 @@ public sealed class JobTests(ServiceFixture service)
         var certId = (await client.SetCertWithPrivateKeyAsync(TestPki.Pfx(Pki.User), TestPki.Password))[0].CertId;
         var signature = await ReadAsync(await client.CreateDetachedSignatureAsync(new MemoryStream(Data), certId));
         Assert.True((await client.VerifySignAsync(new MemoryStream(Data), signature)).IsSignatureValid);
+
+        var ses = await ReadAsync(await client.CreateSesSignatureAsync(new MemoryStream(Data), new SesCertInfo { Surname = "Петров" }));
+        Assert.StartsWith("<SES", Encoding.UTF8.GetString(ses));
+        Assert.True(Assert.Single(await client.GetListSignInfoAsync(new MemoryStream(Data), ses)).VerifyResult.IsSignatureValid);
     }
 
     [Fact]
@@ -335,5 +340,23 @@ public sealed class JobTests(ServiceFixture service)
 
         var encrypted = await ReadAsync(await _client.EncryptAsync(new MemoryStream(big), certId, [certId]));
         Assert.Equal(big, await ReadAsync(await _client.DecryptAsync(new MemoryStream(encrypted), certId)));
+    }
+
+    [Fact]
+    public async Task Chunking_ExactlyOneChunk_EndsWithAnEmptyFinalChunk()
+    {
+        var chunk = RandomNumberGenerator.GetBytes(4 * 1024 * 1024);
+
+        Assert.Equal(SHA256.HashData(chunk), await _client.ComputeHashAsync(new MemoryStream(chunk), string.Empty, TestPki.Sha256Oid));
+    }
+
+    [Fact]
+    public async Task SignInfoWithoutData_XmlAndAttachedUnsupported_NullStreamReadsSignatureOnly()
+    {
+        var signature = await SignAsync(Data, await InstallUserAsync());
+
+        await Assert.ThrowsAsync<NotImplementedException>(() => _client.GetListSignInfoAsync(Encoding.UTF8.GetBytes("<a/>")));
+        await Assert.ThrowsAsync<NotImplementedException>(() => _client.GetListSignInfoAsync(Array.Empty<byte>()));
+        Assert.Equal(16199, Assert.Single(await _client.GetListSignInfoAsync(Stream.Null, signature)).VerifyResult.SignatureStatusCode);
     }
 }
