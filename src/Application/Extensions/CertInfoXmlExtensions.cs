@@ -1,7 +1,5 @@
 using System.Globalization;
 using System.Numerics;
-using System.Security.Cryptography;
-using System.Security.Cryptography.X509Certificates;
 using Briraria.Bellaria.Crypto.Client.Application.Models;
 using Briraria.Bellaria.Crypto.Xml.Application.Models;
 
@@ -13,10 +11,6 @@ namespace Briraria.Bellaria.Crypto.Client.Application.Extensions
     internal static class CertInfoXmlExtensions
     {
         private const string Sha256Oid = "2.16.840.1.101.3.4.2.1";
-        private const string Gost256HashOid = "1.2.643.7.1.1.2.2";
-        private const string Gost512HashOid = "1.2.643.7.1.1.2.3";
-        private const string Gost256KeyOid = "1.2.643.7.1.1.1.1";
-        private const string Gost512KeyOid = "1.2.643.7.1.1.1.2";
         private const string RsaKeyOid = "1.2.840.113549.1.1.1";
         private const string EcKeyOid = "1.2.840.10045.2.1";
 
@@ -31,15 +25,14 @@ namespace Briraria.Bellaria.Crypto.Client.Application.Extensions
             ["1.2.840.10045.4.3.2"] = (Sha256Oid, EcKeyOid),
             ["1.2.840.10045.4.3.3"] = ("2.16.840.1.101.3.4.2.2", EcKeyOid),
             ["1.2.840.10045.4.3.4"] = ("2.16.840.1.101.3.4.2.3", EcKeyOid),
-            ["1.2.643.7.1.1.3.2"] = (Gost256HashOid, Gost256KeyOid),
-            ["1.2.643.7.1.1.3.3"] = (Gost512HashOid, Gost512KeyOid),
+            ["1.2.643.7.1.1.3.2"] = ("1.2.643.7.1.1.2.2", "1.2.643.7.1.1.1.1"),
+            ["1.2.643.7.1.1.3.3"] = ("1.2.643.7.1.1.2.3", "1.2.643.7.1.1.1.2"),
         };
 
         /// <summary>
         /// Формирует сертификат подписанта для XML подписи: алгоритм ключа берется из
-        /// <see cref="CertInfo.PublicKeyInfo"/> (иначе из "тела" сертификата или алгоритма подписи),
-        /// алгоритм хэширования - первый из <see cref="CertInfo.HashAlgorithms"/> (для ключей ГОСТ Р 34.10-2012 -
-        /// соответствующий длине ключа), иначе по алгоритму подписи сертификата
+        /// <see cref="CertInfo.PublicKeyInfo"/> (иначе из алгоритма подписи; пустой - из "тела" сертификата при подготовке подписи),
+        /// алгоритм хэширования - первый из <see cref="CertInfo.HashAlgorithms"/>, иначе по алгоритму подписи сертификата
         /// </summary>
         /// <param name="certInfo">Информация о сертификате</param>
         public static CertificateX500 ToCertificateX500(this CertInfo certInfo)
@@ -48,34 +41,10 @@ namespace Briraria.Bellaria.Crypto.Client.Application.Extensions
 
             SignAlgorithms.TryGetValue(certInfo.SignAlgorithm?.Value ?? string.Empty, out var bySign);
 
-            var keyAlg = certInfo.PublicKeyInfo?.AlgorithmOid?.Value;
-            if (string.IsNullOrEmpty(keyAlg))
-            {
-                keyAlg = ReadKeyAlgorithm(certInfo.RawData) ?? bySign.Key ?? string.Empty;
-            }
+            var keyAlg = certInfo.PublicKeyInfo?.AlgorithmOid?.Value ?? bySign.Key ?? string.Empty;
 
-            var hashes = (certInfo.HashAlgorithms ?? [])
-                .Select(o => o?.Value).OfType<string>().Where(v => v.Length > 0).ToArray();
-            var gostHash = keyAlg switch
-            {
-                Gost256KeyOid => Gost256HashOid,
-                Gost512KeyOid => Gost512HashOid,
-                _ => null
-            };
-
-            string hashAlg;
-            if (gostHash is not null && (hashes.Length == 0 || hashes.Contains(gostHash)))
-            {
-                hashAlg = gostHash;
-            }
-            else if (hashes.Length > 0)
-            {
-                hashAlg = hashes[0];
-            }
-            else
-            {
-                hashAlg = bySign.Hash ?? Sha256Oid;
-            }
+            var hashAlg = certInfo.HashAlgorithms?.FirstOrDefault(o => !string.IsNullOrEmpty(o?.Value))?.Value
+                          ?? bySign.Hash ?? Sha256Oid;
 
             return new CertificateX500
             {
@@ -116,27 +85,6 @@ namespace Briraria.Bellaria.Crypto.Client.Application.Extensions
 
             return BigInteger.Parse("0" + hex, NumberStyles.AllowHexSpecifier, CultureInfo.InvariantCulture)
                 .ToString(CultureInfo.InvariantCulture);
-        }
-
-        /// <summary>
-        /// OID алгоритма открытого ключа из "тела" сертификата (null, если не удалось)
-        /// </summary>
-        private static string? ReadKeyAlgorithm(byte[]? rawData)
-        {
-            if (rawData is null || rawData.Length == 0)
-            {
-                return null;
-            }
-
-            try
-            {
-                using var certificate = X509CertificateLoader.LoadCertificate(rawData);
-                return certificate.PublicKey.Oid.Value;
-            }
-            catch (CryptographicException)
-            {
-                return null;
-            }
         }
     }
 }
