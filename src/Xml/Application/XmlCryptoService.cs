@@ -3,6 +3,7 @@ using System.Security.Cryptography.X509Certificates;
 using System.Security.Cryptography.Xml;
 using System.Text;
 using System.Xml;
+using Briraria.Bellaria.Crypto.Common.Helpers;
 using Briraria.Bellaria.Crypto.Xml.Application.Models;
 
 namespace Briraria.Bellaria.Crypto.Xml.Application;
@@ -69,7 +70,7 @@ public class XmlCryptoService
                 $"Алгоритм хэширования '{certificate.HashAlgorithm}' не поддерживается для XML подписи");
         var signatureUri = SelectSignatureUri(hashAlg, certificate);
 
-        var dataDoc = await LoadXmlAsync(xmlData, token);
+        var dataDoc = LoadXml(await StreamHelper.ReadAllBytesAsync(xmlData, token));
 
         var doc = new XmlDocument { PreserveWhitespace = true };
         var signature = AppendDs(doc, "Signature");
@@ -230,7 +231,7 @@ public class XmlCryptoService
                 continue;
             }
 
-            dataDoc ??= await LoadXmlAsync(data, token);
+            dataDoc ??= LoadXml(await StreamHelper.ReadAllBytesAsync(data, token));
 
             var uri = reference.GetAttribute("URI");
             var transforms = FindChild(reference, "Transforms")?.ChildNodes.OfType<XmlElement>()
@@ -405,13 +406,6 @@ public class XmlCryptoService
         SignedXml.XmlDsigExcC14NWithCommentsTransformUrl => new XmlDsigExcC14NTransform(true),
         _ => throw new CryptographicException($"Алгоритм канонизации '{algorithm}' не поддерживается")
     };
-
-    private static async Task<XmlDocument> LoadXmlAsync(Stream stream, CancellationToken token)
-    {
-        using var buffer = new MemoryStream();
-        await stream.CopyToAsync(buffer, token);
-        return LoadXml(buffer.ToArray());
-    }
 
     /// <summary>
     /// Загружает XML с сохранением пробелов, без обработки DTD и внешних ресурсов
