@@ -11,40 +11,21 @@ namespace Briraria.Bellaria.Crypto.Client.Application.Extensions
     internal static class CertInfoXmlExtensions
     {
         private const string Sha256Oid = "2.16.840.1.101.3.4.2.1";
-        private const string RsaKeyOid = "1.2.840.113549.1.1.1";
-        private const string EcKeyOid = "1.2.840.10045.2.1";
-
-        /// <summary>
-        /// Алгоритм подписи сертификата -> (алгоритм хэширования, алгоритм ключа)
-        /// </summary>
-        private static readonly Dictionary<string, (string Hash, string Key)> SignAlgorithms = new()
-        {
-            ["1.2.840.113549.1.1.11"] = (Sha256Oid, RsaKeyOid),
-            ["1.2.840.113549.1.1.12"] = ("2.16.840.1.101.3.4.2.2", RsaKeyOid),
-            ["1.2.840.113549.1.1.13"] = ("2.16.840.1.101.3.4.2.3", RsaKeyOid),
-            ["1.2.840.10045.4.3.2"] = (Sha256Oid, EcKeyOid),
-            ["1.2.840.10045.4.3.3"] = ("2.16.840.1.101.3.4.2.2", EcKeyOid),
-            ["1.2.840.10045.4.3.4"] = ("2.16.840.1.101.3.4.2.3", EcKeyOid),
-            ["1.2.643.7.1.1.3.2"] = ("1.2.643.7.1.1.2.2", "1.2.643.7.1.1.1.1"),
-            ["1.2.643.7.1.1.3.3"] = ("1.2.643.7.1.1.2.3", "1.2.643.7.1.1.1.2"),
-        };
 
         /// <summary>
         /// Формирует сертификат подписанта для XML подписи: алгоритм ключа берется из
-        /// <see cref="CertInfo.PublicKeyInfo"/> (иначе из алгоритма подписи; пустой - из "тела" сертификата при подготовке подписи),
-        /// алгоритм хэширования - первый из <see cref="CertInfo.HashAlgorithms"/>, иначе по алгоритму подписи сертификата
+        /// <see cref="CertInfo.PublicKeyInfo"/> (пустой - из "тела" сертификата при подготовке подписи),
+        /// алгоритм хэширования - первый из <see cref="CertInfo.HashAlgorithms"/>, иначе SHA-256
         /// </summary>
         /// <param name="certInfo">Информация о сертификате</param>
         public static CertificateX500 ToCertificateX500(this CertInfo certInfo)
         {
             ArgumentNullException.ThrowIfNull(certInfo);
 
-            SignAlgorithms.TryGetValue(certInfo.SignAlgorithm?.Value ?? string.Empty, out var bySign);
-
-            var keyAlg = certInfo.PublicKeyInfo?.AlgorithmOid?.Value ?? bySign.Key ?? string.Empty;
+            var keyAlg = certInfo.PublicKeyInfo?.AlgorithmOid?.Value ?? string.Empty;
 
             var hashAlg = certInfo.HashAlgorithms?.FirstOrDefault(o => !string.IsNullOrEmpty(o?.Value))?.Value
-                          ?? bySign.Hash ?? Sha256Oid;
+                          ?? Sha256Oid;
 
             return new CertificateX500
             {

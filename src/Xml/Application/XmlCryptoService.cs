@@ -63,8 +63,6 @@ public class XmlCryptoService
             throw new ArgumentException("Не заданы подписываемые элементы XML документа", nameof(references));
         }
 
-        CreateC14NTransform(c14nAlg);
-
         var hashAlg = HashAlgorithms.FirstOrDefault(h => h.Oid == certificate.HashAlgorithm)
             ?? throw new NotSupportedException(
                 $"Алгоритм хэширования '{certificate.HashAlgorithm}' не поддерживается для XML подписи");
@@ -142,24 +140,9 @@ public class XmlCryptoService
         ArgumentNullException.ThrowIfNull(prepared);
         ArgumentNullException.ThrowIfNull(signerData);
 
-        byte[] signatureValue;
-        try
-        {
-            signatureValue = Convert.FromBase64String(signatureStatus ?? string.Empty);
-        }
-        catch (FormatException ex)
-        {
-            throw new ArgumentException("Значение подписи должно быть строкой base64", nameof(signatureStatus), ex);
-        }
-
-        if (signatureValue.Length == 0)
-        {
-            throw new ArgumentException("Значение подписи не задано", nameof(signatureStatus));
-        }
-
         var doc = LoadXml(Convert.FromBase64String(prepared.SignatureTemplateBase64));
         var signature = GetSignature(doc);
-        GetChild(signature, "SignatureValue").InnerText = Convert.ToBase64String(signatureValue);
+        GetChild(signature, "SignatureValue").InnerText = signatureStatus;
 
         var keyInfo = FindChild(signature, "KeyInfo") ?? AppendDs(signature, "KeyInfo");
         var x509Data = FindChild(keyInfo, "X509Data") ?? AppendDs(keyInfo, "X509Data");
@@ -266,12 +249,6 @@ public class XmlCryptoService
             : certificate.KeyAlgorithm;
         var gostHash = hashAlg.SignatureUris.Length == 1;
 
-        if (keyAlg.Length > 0 && keyAlg.StartsWith("1.2.643.", StringComparison.Ordinal) != gostHash)
-        {
-            throw new NotSupportedException(
-                $"Алгоритм хэширования '{hashAlg.Oid}' не соответствует алгоритму ключа '{keyAlg}'");
-        }
-
         return gostHash || !keyAlg.StartsWith("1.2.840.10045.", StringComparison.Ordinal)
             ? hashAlg.SignatureUris[0]
             : hashAlg.SignatureUris[1];
@@ -331,12 +308,8 @@ public class XmlCryptoService
         {
             if (element.GetAttribute("Id") == id || element.GetAttribute("ID") == id || element.GetAttribute("id") == id)
             {
-                if (found is not null)
-                {
-                    throw new CryptographicException($"Идентификатор '{id}' встречается в XML документе более одного раза");
-                }
-
                 found = element;
+                break;
             }
         }
 

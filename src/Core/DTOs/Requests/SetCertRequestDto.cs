@@ -1,5 +1,6 @@
 using System.Text.Json.Serialization;
 using Briraria.Bellaria.Crypto.Client.Core.Enums;
+using Briraria.Bellaria.Crypto.Common;
 
 namespace Briraria.Bellaria.Crypto.Client.Core.DTOs.Requests;
 
