@@ -45,7 +45,7 @@ namespace Briraria.Bellaria.Crypto.Client.Infrastructure.Services
             await using var pipe = new NamedPipeClientStream(".", _pipeName, PipeDirection.InOut, PipeOptions.Asynchronous);
             await pipe.ConnectAsync(ConnectTimeoutMs, token).ConfigureAwait(false);
 
-            await WriteFrameAsync(pipe, Encoding.UTF8.GetBytes(_query), token).ConfigureAwait(false);
+            await WriteFrameAsync(pipe, new ReadOnlySequence<byte>(Encoding.UTF8.GetBytes(_query)), token).ConfigureAwait(false);
 
             if (HttpMethod.Post.Method.Equals(method, StringComparison.OrdinalIgnoreCase))
             {
@@ -56,11 +56,11 @@ namespace Briraria.Bellaria.Crypto.Client.Infrastructure.Services
 
                 using var body = _streamManager.GetStream("PipeRequestBody");
                 await content.CopyToAsync(body, token).ConfigureAwait(false);
-                await WriteFrameAsync(pipe, body.GetReadOnlySequence().ToArray(), token).ConfigureAwait(false);
+                await WriteFrameAsync(pipe, body.GetReadOnlySequence(), token).ConfigureAwait(false);
             }
             else
             {
-                await WriteFrameAsync(pipe, [], token).ConfigureAwait(false);
+                await WriteFrameAsync(pipe, ReadOnlySequence<byte>.Empty, token).ConfigureAwait(false);
             }
 
             await pipe.FlushAsync(token).ConfigureAwait(false);
@@ -76,13 +76,16 @@ namespace Briraria.Bellaria.Crypto.Client.Infrastructure.Services
             return new MemoryStream(answer);
         }
 
-        private static async Task WriteFrameAsync(Stream pipe, byte[] frame, CancellationToken token)
+        private static async Task WriteFrameAsync(Stream pipe, ReadOnlySequence<byte> frame, CancellationToken token)
         {
             var lengthBytes = new byte[sizeof(int)];
-            BinaryPrimitives.WriteInt32LittleEndian(lengthBytes, frame.Length);
+            BinaryPrimitives.WriteInt32LittleEndian(lengthBytes, (int)frame.Length);
 
             await pipe.WriteAsync(lengthBytes, token).ConfigureAwait(false);
-            await pipe.WriteAsync(frame, token).ConfigureAwait(false);
+            foreach (var segment in frame)
+            {
+                await pipe.WriteAsync(segment, token).ConfigureAwait(false);
+            }
         }
     }
 }
