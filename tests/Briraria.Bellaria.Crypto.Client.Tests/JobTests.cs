@@ -6,6 +6,7 @@ using Briraria.Bellaria.Crypto.Client.Application.Interfaces;
 using Briraria.Bellaria.Crypto.Client.Application.Models;
 using Briraria.Bellaria.Crypto.Client.Core.Extensions;
 using Briraria.Bellaria.Crypto.Common.Exceptions;
+using Briraria.Bellaria.Crypto.Common.Helpers;
 using Briraria.Bellaria.Crypto.Xml.Application.Models;
 
 namespace Briraria.Bellaria.Crypto.Client.Tests;
@@ -28,12 +29,7 @@ public sealed class JobTests(ServiceFixture service)
         return (await _client.SetCertWithPrivateKeyAsync(TestPki.Pfx(cert ?? Pki.User), TestPki.Password))[0].CertId;
     }
 
-    private static async Task<byte[]> ReadAsync(Stream stream)
-    {
-        using var ms = new MemoryStream();
-        await stream.CopyToAsync(ms);
-        return ms.ToArray();
-    }
+    private static Task<byte[]> ReadAsync(Stream stream) => StreamHelper.ReadAllBytesAsync(stream, CancellationToken.None);
 
     private async Task<byte[]> SignAsync(byte[] data, string certId) =>
         await ReadAsync(await _client.CreateDetachedSignatureAsync(new MemoryStream(data), certId));
