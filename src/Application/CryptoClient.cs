@@ -411,7 +411,7 @@ namespace Briraria.Bellaria.Crypto.Client.Application
                         throw new ArgumentNullException(nameof(signatureData));
                     }
 
-                    return await GetSignInfoDsigSignatureXmlAsync(dataStream, signatureData, token: default);
+                    return await GetSignInfoDsigSignatureXmlAsync(dataStream, signatureData, token);
                 }
 
                 case SignatureTypeEnum.Attached:

@@ -69,11 +69,13 @@ public class ParserHelperTests
     [Fact]
     public void ParseLineSeparatedKeyValue_ReadsOneCrLfSeparatedPairPerLine()
     {
-        var map = ParserHelper.ParseLineSeparatedKeyValue("2.5.4.3=Ivanov I.I.\r\n1.2.643.100.3=12345678901\r\n");
+        var map = ParserHelper.ParseLineSeparatedKeyValue("2.5.4.3=Ivanov I.I.\r\n1.2.643.100.3=12345678901\r\n2.5.4.10=\"A=B\"\r\n2.5.4.11");
 
-        Assert.Equal(2, map.Count);
+        Assert.Equal(4, map.Count);
         Assert.Equal("Ivanov I.I.", map["2.5.4.3"]);
         Assert.Equal("12345678901", map["1.2.643.100.3"]);
+        Assert.Equal("\"A=B\"", map["2.5.4.10"]);
+        Assert.Equal("", map["2.5.4.11"]);
         Assert.Empty(ParserHelper.ParseLineSeparatedKeyValue(""));
     }
 
@@ -375,5 +377,16 @@ public class ConnectionPointLoaderServiceTests
     public void GetConnectionPointInfo_InvalidUrl_IsArgumentException(string? url)
     {
         Assert.Throws<ArgumentException>(() => Loader().GetConnectionPointInfo(url!));
+    }
+
+    [Fact]
+    public void ServiceRegInfo_Deserialize_ReadsTheJson_NotTheZeroFilledRestOfTheRegion()
+    {
+        var region = new byte[65536];
+        Encoding.UTF8.GetBytes("{\"connectionPoints\":[{\"Protocol\":\"pipe\",\"Url\":\"pipe://bellaria\"}],\"version\":1}").CopyTo(region, 0);
+
+        var point = Assert.Single(ServiceRegInfo.Deserialize(region)!.connectionPoints!);
+
+        Assert.Equal(("pipe", "pipe://bellaria"), (point.Protocol, point.Url));
     }
 }

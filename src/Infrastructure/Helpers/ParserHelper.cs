@@ -80,8 +80,8 @@ namespace Briraria.Bellaria.Crypto.Client.Infrastructure.Helpers
 
             return value.Split(new[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries)
                         .ToDictionary(
-                            k => k.Split('=')[0],
-                            k => k.Split('=')[1]);
+                            k => k.Split('=', 2)[0],
+                            k => k.Split('=', 2).ElementAtOrDefault(1) ?? string.Empty);
         }
 
         /// <summary>

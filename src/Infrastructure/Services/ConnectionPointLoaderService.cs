@@ -100,9 +100,9 @@ namespace Briraria.Bellaria.Crypto.Client.Infrastructure.Services
                 }
 
             }
-            catch (FileNotFoundException)
+            catch (Exception e) when (e is FileNotFoundException or UnauthorizedAccessException)
             {
-                _logger.LogTrace("Данные не найдены по пути \"{Path}\"", mmfPath);
+                _logger.LogTrace("Данные не найдены или недоступны по пути \"{Path}\"", mmfPath);
                 return null;
             }
         }       

@@ -40,7 +40,7 @@ namespace Briraria.Bellaria.Crypto.Client.Infrastructure.Services {
         /// Deserialize this object from an array of bytes
         /// </summary>
         public static ServiceRegInfo? Deserialize(byte[] dataBytes) {
-            string json = Encoding.UTF8.GetString( dataBytes );
+            string json = Encoding.UTF8.GetString( dataBytes ).TrimEnd( '\0' );
             return JsonSerializer.Deserialize<ServiceRegInfo>( json );
         }
 
@@ -58,7 +58,7 @@ namespace Briraria.Bellaria.Crypto.Client.Infrastructure.Services {
             try {
                 return _Load(glbPath);
             }
-            catch(System.IO.FileNotFoundException) {
+            catch(System.Exception e) when (e is System.IO.FileNotFoundException or System.UnauthorizedAccessException) {
                 return _Load(locPath);
             }
         }
