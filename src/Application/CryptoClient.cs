@@ -474,7 +474,7 @@ namespace Briraria.Bellaria.Crypto.Client.Application
                 certInfoList[0].CertId,
                 xmlSignatureData.HashAlgorithm);
 
-            var signInfoArr = new SignInfo
+            var signInfo = new SignInfo
             {
                 VerifyResult = verifyResultDto,
                 SignCert = certInfoList[0],
@@ -482,7 +482,7 @@ namespace Briraria.Bellaria.Crypto.Client.Application
                 HashAlgorithm = hashAlg
             };
 
-            return [signInfoArr];
+            return [signInfo];
         }
 
 

@@ -21,10 +21,10 @@ namespace Briraria.Bellaria.Crypto.Client.Application
       _bellariaCommunicationServiceFactory = serviceProvider.GetRequiredService<BellariaCommunicationServiceFactory>();
     }
 
-    public ICryptoClient Create(ICryptographySettings settigs)
+    public ICryptoClient Create(ICryptographySettings settings)
     {
       var logger = _logFactory.CreateLogger<CryptoClient>();
-      var communicationSvc = _bellariaCommunicationServiceFactory.Create(settigs);
+      var communicationSvc = _bellariaCommunicationServiceFactory.Create(settings);
 
       return new CryptoClient(logger, communicationSvc);
     }

@@ -68,11 +68,11 @@ namespace Briraria.Bellaria.Crypto.Client.Application.Helpers
       if (remainder.StartsWith(EscapedSep)) // [\\address\]name...
       {
         // Отрезаем экранированный разделитель
-        var remainder2 = remainder.Substring(EscapedSep.Length);
+        var remainderWithoutSep = remainder.Substring(EscapedSep.Length);
 
         // Последовательность address\ может не быть.
         // В этом случае будет найден только один разделитель.
-        var addressName = remainder2.Split('\\', StringSplitOptions.RemoveEmptyEntries);
+        var addressName = remainderWithoutSep.Split('\\', StringSplitOptions.RemoveEmptyEntries);
         if (addressName.Length != 2)
         {
           return null;

@@ -46,7 +46,7 @@ namespace Briraria.Bellaria.Crypto.Client.Core.Extensions
                 cert.Validity = dto.Validity;
                 cert.X500NameIssuer = dto.X500NameIssuer ?? string.Empty;
                 cert.Version = ParserHelper.ParseIntOrDefault(dto.Version);
-                cert.PublicKeyInfo = ParsePablicKeyInfo(dto.PublicKey, dto.PublicKeyAlg, dto.PublicKeyParams);
+                cert.PublicKeyInfo = ParsePublicKeyInfo(dto.PublicKey, dto.PublicKeyAlg, dto.PublicKeyParams);
                 cert.HashAlgorithms = ParseHashAlgs(dto.PublicKeyHashAlgs);
                 cert.KeyUsageStr = dto.KeyUsageStr;
                 cert.KeyUsageArray = dto.KeyUsageArray ?? [];
@@ -222,7 +222,7 @@ namespace Briraria.Bellaria.Crypto.Client.Core.Extensions
         /// <param name="publicKeyAlg">Алгоритм открытого ключа с OID в скобках. Например: "ГОСТ Р 34.10-2012 для ключей подписи (1.2.643.7.1.1.1.1)"</param>
         /// <param name="publicKeyParams">Параметры открытого ключа с OID во внутреннем представлении в формате HEX.</param>
         /// <returns>Класс <see cref="PublicKeyInfo"/> с информацией об открытом ключе сертификата.</returns>
-        private static PublicKeyInfo? ParsePablicKeyInfo(string publicKey, string publicKeyAlg, string publicKeyParams)
+        private static PublicKeyInfo? ParsePublicKeyInfo(string publicKey, string publicKeyAlg, string publicKeyParams)
         {
             if (!string.IsNullOrEmpty(publicKey)
                 && !string.IsNullOrEmpty(publicKeyAlg)

@@ -3,12 +3,12 @@ using Briraria.Bellaria.Crypto.Client.Core.Enums;
 
 namespace Briraria.Bellaria.Crypto.Client.Core.DTOs.Requests;
 
-internal sealed record SoSignStreamRequestDto: SignStreamRequestDto
+internal sealed record CoSignStreamRequestDto: SignStreamRequestDto
 {
     public uint SignerIndex { get; set; }
 
-    public SoSignStreamRequestDto() => Mode = BellariaModeEnum.StreamCoSign;
+    public CoSignStreamRequestDto() => Mode = BellariaModeEnum.StreamCoSign;
 
-    private SoSignStreamRequestDto(SoSignStreamRequestDto original) : base(original)
+    private CoSignStreamRequestDto(CoSignStreamRequestDto original) : base(original)
         => SignerIndex = original.SignerIndex;
 }
