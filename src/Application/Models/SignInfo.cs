@@ -70,12 +70,12 @@ namespace Briraria.Bellaria.Crypto.Client.Application.Models
     /// <summary>
     /// Признак присоединенной подписи
     /// </summary>
-    public bool IsAttached { get; set; } = false!;
+    public bool IsAttached { get; set; }
 
     /// <summary>
     /// Информация о сертификате атрибуции
     /// </summary>
-    public AttrCertInfo? AttrCert { get; set; } = null!;
+    public AttrCertInfo? AttrCert { get; set; }
 
     /// <summary>
     /// Сертификат, выбранный для подписи
@@ -85,7 +85,7 @@ namespace Briraria.Bellaria.Crypto.Client.Application.Models
     /// <summary>
     /// Данные штампа подтверждения
     /// </summary>
-    public TstInfo? TstInfo { get; set; } = null!;
+    public TstInfo? TstInfo { get; set; }
 
     /// <summary>
     /// Массив информации о соподписывавших

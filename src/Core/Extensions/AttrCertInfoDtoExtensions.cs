@@ -37,11 +37,11 @@ namespace Briraria.Bellaria.Crypto.Client.Core.Extensions
 
                 if (dto.ValidityStatus.HasValue)
                 {
-                    attrCert.ValidityStatus = ParserHelper.ParseX509Flags((ulong)dto.ValidityStatus.Value);
+                    attrCert.ValidityStatus = ParserHelper.ParseX509Flags(dto.ValidityStatus.Value);
                 }
                 else if (dto.ValidityNumber.HasValue)
                 {
-                    attrCert.ValidityStatus = ParserHelper.ParseX509Flags((ulong)dto.ValidityNumber.Value);
+                    attrCert.ValidityStatus = ParserHelper.ParseX509Flags(dto.ValidityNumber.Value);
                 }
 
                 attrCert.ValidityNumber = (int)attrCert.ValidityStatus;

@@ -59,11 +59,11 @@ namespace Briraria.Bellaria.Crypto.Client.Core.Extensions
                 // Статус валидности
                 if (dto.ValidityStatus.HasValue)
                 {
-                    cert.ValidityStatus = ParserHelper.ParseX509Flags((ulong)dto.ValidityStatus.Value);
+                    cert.ValidityStatus = ParserHelper.ParseX509Flags(dto.ValidityStatus.Value);
                 }
                 else if (dto.ValidityNumber.HasValue)
                 {
-                    cert.ValidityStatus = ParserHelper.ParseX509Flags((ulong)dto.ValidityNumber.Value);
+                    cert.ValidityStatus = ParserHelper.ParseX509Flags(dto.ValidityNumber.Value);
                 }
 
                 // Карма возвратило поля Subject, X500Subject, Description, X500Description.

@@ -228,14 +228,10 @@ namespace Briraria.Bellaria.Crypto.Client.Infrastructure.Helpers
         ///  <returns>Флаг статуса валидности сертификата.</returns>
         public static X509ChainStatusFlags ParseX509Flags(ulong value)
         {
-            var flag = X509ChainStatusFlags.NoError;
-
-            value = Convert.ToUInt64(value);
-
             // CERT_TRUST_IS_PEER_TRUSTED некорректный код статуса валидности сертификата
             if (value == 16199)
             {
-                return flag;
+                return X509ChainStatusFlags.NoError;
             }
 
             return (X509ChainStatusFlags)value;

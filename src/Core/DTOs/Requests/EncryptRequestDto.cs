@@ -71,7 +71,7 @@ internal sealed record EncryptRequestDto : RequestBase
 
     public bool Equals(EncryptRequestDto? other)
     {
-        return (object)this == other || (base.Equals((RequestBase?)other) && System.Collections.Generic.EqualityComparer<string>.Default.Equals(_SenderCertId, other._SenderCertId) && System.Collections.Generic.EqualityComparer<string>.Default.Equals(_RecipientCertId, other._RecipientCertId));
+        return (object)this == other || (base.Equals(other) && System.Collections.Generic.EqualityComparer<string>.Default.Equals(_SenderCertId, other._SenderCertId) && System.Collections.Generic.EqualityComparer<string>.Default.Equals(_RecipientCertId, other._RecipientCertId));
     }
 
     private EncryptRequestDto(EncryptRequestDto original) : base(original)

@@ -71,7 +71,7 @@ internal sealed record GetCertInfoRequestDto : RequestBase
 
     public bool Equals(GetCertInfoRequestDto? other)
     {
-        return (object)this == other || (base.Equals((RequestBase?)other) && System.Collections.Generic.EqualityComparer<string>.Default.Equals(_SenderCertId, other._SenderCertId) && System.Collections.Generic.EqualityComparer<bool>.Default.Equals(_NeedExtraction, other._NeedExtraction));
+        return (object)this == other || (base.Equals(other) && System.Collections.Generic.EqualityComparer<string>.Default.Equals(_SenderCertId, other._SenderCertId) && System.Collections.Generic.EqualityComparer<bool>.Default.Equals(_NeedExtraction, other._NeedExtraction));
     }
 
     private GetCertInfoRequestDto(GetCertInfoRequestDto original) : base(original)

@@ -68,7 +68,7 @@ internal sealed record GetSignInfoRequestDto : RequestBase
 
     public bool Equals(GetSignInfoRequestDto? other)
     {
-        return (object)this == other || (base.Equals((RequestBase?)other) && System.Collections.Generic.EqualityComparer<bool>.Default.Equals(_IsAttached, other._IsAttached) && System.Collections.Generic.EqualityComparer<string>.Default.Equals(_SendSignData, other._SendSignData));
+        return (object)this == other || (base.Equals(other) && System.Collections.Generic.EqualityComparer<bool>.Default.Equals(_IsAttached, other._IsAttached) && System.Collections.Generic.EqualityComparer<string>.Default.Equals(_SendSignData, other._SendSignData));
     }
 
     private GetSignInfoRequestDto(GetSignInfoRequestDto original) : base(original)

@@ -56,7 +56,7 @@ internal sealed record GetStoreNamesRequestDto : RequestBase
 
     public bool Equals(GetStoreNamesRequestDto? other)
     {
-        return (object)this == other || (base.Equals((RequestBase?)other) && System.Collections.Generic.EqualityComparer<StoreAddressDto>.Default.Equals(_StoreAddress, other._StoreAddress));
+        return (object)this == other || (base.Equals(other) && System.Collections.Generic.EqualityComparer<StoreAddressDto>.Default.Equals(_StoreAddress, other._StoreAddress));
     }
 
     private GetStoreNamesRequestDto(GetStoreNamesRequestDto original) : base(original)

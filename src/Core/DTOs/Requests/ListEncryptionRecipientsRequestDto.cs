@@ -42,7 +42,7 @@ internal sealed record ListEncryptionRecipientsRequestDto : RequestBase
 
     public bool Equals(ListEncryptionRecipientsRequestDto? other)
     {
-        return (object)this == other || (base.Equals((RequestBase?)other));
+        return (object)this == other || (base.Equals(other));
     }
 
     private ListEncryptionRecipientsRequestDto(ListEncryptionRecipientsRequestDto original) : base(original)

@@ -42,7 +42,7 @@ internal sealed record ParseAttrCertInfoRequestDto : RequestBase
 
     public bool Equals(ParseAttrCertInfoRequestDto? other)
     {
-        return (object)this == other || (base.Equals((RequestBase?)other));
+        return (object)this == other || (base.Equals(other));
     }
 
     private ParseAttrCertInfoRequestDto(ParseAttrCertInfoRequestDto original) : base(original)

@@ -42,7 +42,7 @@ internal sealed record ParseCertDefaultDnFormatDto : RequestBase
 
     public bool Equals(ParseCertDefaultDnFormatDto? other)
     {
-        return (object)this == other || (base.Equals((RequestBase?)other));
+        return (object)this == other || (base.Equals(other));
     }
 
     private ParseCertDefaultDnFormatDto(ParseCertDefaultDnFormatDto original) : base(original)

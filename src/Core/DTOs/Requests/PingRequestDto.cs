@@ -43,7 +43,7 @@ internal sealed record PingRequestDto : RequestBase
 
     public bool Equals(PingRequestDto? other)
     {
-        return (object)this == other || (base.Equals((RequestBase?)other));
+        return (object)this == other || (base.Equals(other));
     }
 
     private PingRequestDto(PingRequestDto original) : base(original)
