@@ -391,17 +391,15 @@ namespace Briraria.Bellaria.Crypto.Client.Application
             {
                 case SignatureTypeEnum.SES:
                 {
-                    var ses = (await _bellariaService.GetSignInfoAsync(dataStream, signatureData, "ses", token))
+                    return (await _bellariaService.GetSignInfoAsync(dataStream, signatureData, "ses", token))
                         .SignInfo.Select(c => c.ToSignInfo()).OfType<SignInfo>().ToArray();
-                    return ses;
                 }
 
                 case SignatureTypeEnum.Unified:
                 {
-                    var unified = (await _bellariaService
+                    return (await _bellariaService
                             .GetSignInfoAsync(dataStream, signatureData, bellariaMode: null, token))
                         .SignInfo.Select(c => c.ToSignInfo()).OfType<SignInfo>().ToArray();
-                    return unified;
                 }
 
                 case SignatureTypeEnum.Xml:
@@ -416,9 +414,8 @@ namespace Briraria.Bellaria.Crypto.Client.Application
 
                 case SignatureTypeEnum.Attached:
                 {
-                    var attached = (await _bellariaService.GetSignInfoAsync(dataStream, null, null, token))
+                    return (await _bellariaService.GetSignInfoAsync(dataStream, null, null, token))
                         .SignInfo.Select(c => c.ToSignInfo()).OfType<SignInfo>().ToArray();
-                    return attached;
                 }
 
                 default:
@@ -505,16 +502,14 @@ namespace Briraria.Bellaria.Crypto.Client.Application
             {
                 case SignatureTypeEnum.SES:
                 {
-                    var ses = (await _bellariaService.GetSignInfoAsync(signatureData, bellariaMode: "ses", token))
+                    return (await _bellariaService.GetSignInfoAsync(signatureData, bellariaMode: "ses", token))
                         .SignInfo.Select(c => c.ToSignInfo()).OfType<SignInfo>().ToArray();
-                    return ses;
                 }
 
                 case SignatureTypeEnum.Unified:
                 {
-                    var unified = (await _bellariaService.GetSignInfoAsync(signatureData, bellariaMode: null, token))
+                    return (await _bellariaService.GetSignInfoAsync(signatureData, bellariaMode: null, token))
                         .SignInfo.Select(c => c.ToSignInfo()).OfType<SignInfo>().ToArray();
-                    return unified;
                 }
 
                 case SignatureTypeEnum.Xml:
@@ -816,10 +811,8 @@ namespace Briraria.Bellaria.Crypto.Client.Application
 
             _logger.LogTrace("CreateSesSignatureAsync: SES сертификат установлен. CertId={CertId}", certId);
 
-            var signStream = await _bellariaService.SignStreamAsync(dataStream, certId: certId,
+            return await _bellariaService.SignStreamAsync(dataStream, certId: certId,
                 include: CertInclude.FullChain, bellariaMode: "ses", token: token);
-
-            return signStream;
         }
 
         /// <summary>
@@ -833,10 +826,8 @@ namespace Briraria.Bellaria.Crypto.Client.Application
         {
             _logger.LogTrace("CreateDetachedSignatureAsync: создание detached подписи. CertId={CertId}", certId);
 
-            var signStream = await _bellariaService.SignStreamAsync(dataStream, certId: certId,
+            return await _bellariaService.SignStreamAsync(dataStream, certId: certId,
                 include: CertInclude.FullChain, token: token);
-
-            return signStream;
         }
 
         /// <summary>
@@ -855,10 +846,8 @@ namespace Briraria.Bellaria.Crypto.Client.Application
 
             var attrCertRaw = EncodingHelper.TryDecodeBase64OrReturnOriginal(attCert);
 
-            var signStream = await _bellariaService.SignStreamAsync(dataStream, certId: certId,
+            return await _bellariaService.SignStreamAsync(dataStream, certId: certId,
                 include: CertInclude.FullChain, attrCertData: attrCertRaw, token: token);
-
-            return signStream;
         }
 
         /// <summary>

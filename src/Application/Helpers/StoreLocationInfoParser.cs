@@ -92,14 +92,12 @@ namespace Briraria.Bellaria.Crypto.Client.Application.Helpers
         return null;
       }
 
-      var result = new StoreLocationInfo
+      return new StoreLocationInfo
       {
         Location = location,
         Name = name,
         Address = address // Адрес может быть пустым
       };
-
-      return result;
     }
   }
 }

@@ -86,9 +86,7 @@ namespace Briraria.Bellaria.Crypto.Client.Application.Models
       }
 
       //Собираем полную строку
-      var sFullLocName = $"{sLocName}:{sAddr}{Name}";
-
-      return sFullLocName;
+      return $"{sLocName}:{sAddr}{Name}";
     }
 
     /// <summary>

@@ -162,8 +162,7 @@ internal sealed class BellariaMessengerService(
 
         try
         {
-            var result = await JsonHelpers.DeserializeFromStreamAsync<VersionInfoDto>(response).ConfigureAwait(false);
-            return result;
+            return await JsonHelpers.DeserializeFromStreamAsync<VersionInfoDto>(response).ConfigureAwait(false);
         }
         catch (JsonException ex)
         {
