@@ -12,11 +12,11 @@ using Briraria.Bellaria.Crypto.Xml.Application.Models;
 namespace Briraria.Bellaria.Crypto.Client.Tests;
 
 /// <summary>
-/// Одна проверка на каждую задачу (shared/JOBS.md): AddCryptoBellariaServices -> ICryptoClientFactory.Create -> вызов ICryptoClient
+/// Проверки ICryptoClient так, как его вызывает программа: AddCryptoBellariaServices -> ICryptoClientFactory.Create -> вызов ICryptoClient
 /// против заглушки криптосервиса.
 /// </summary>
 [Collection(ServiceCollectionDefinition.Name)]
-public sealed class JobTests(ServiceFixture service)
+public sealed class CryptoClientTests(ServiceFixture service)
 {
     private static readonly TestPki Pki = new();
     private static readonly byte[] Data = Encoding.UTF8.GetBytes("Документ для подписи");
@@ -35,7 +35,7 @@ public sealed class JobTests(ServiceFixture service)
         await ReadAsync(await _client.CreateDetachedSignatureAsync(new MemoryStream(data), certId));
 
     [Fact]
-    public void Job01_CreateClient_KeepsUrlAndParsableStores()
+    public void CreateClient_KeepsUrlAndParsableStores()
     {
         var client = service.CreateClient(certStores: @"sscu:My nonsense sslm:\\server\Root");
 
@@ -46,7 +46,7 @@ public sealed class JobTests(ServiceFixture service)
     }
 
     [Fact]
-    public async Task Job02_Ping_WithAndWithoutVersion_AndServiceDown()
+    public async Task Ping_WithAndWithoutVersion_AndServiceDown()
     {
         Assert.True((await _client.PingAsync()).Success);
         Assert.True((await _client.PingAsync(checkVersionInfo: false)).Success);
@@ -57,7 +57,7 @@ public sealed class JobTests(ServiceFixture service)
     }
 
     [Fact]
-    public void Job03_SetStoreLocations_DropsInvalid_EmptyKeeps()
+    public void SetStoreLocations_DropsInvalid_EmptyKeeps()
     {
         var client = service.CreateClient();
 
@@ -72,7 +72,7 @@ public sealed class JobTests(ServiceFixture service)
     }
 
     [Fact]
-    public async Task Job04_ListStoreNames()
+    public async Task ListStoreNames()
     {
         var names = await _client.ListStoreNamesAsync("sscu", string.Empty);
 
@@ -80,7 +80,7 @@ public sealed class JobTests(ServiceFixture service)
     }
 
     [Fact]
-    public async Task Job05_ListCertificateNames_OfStoreAndCurrentStores()
+    public async Task ListCertificateNames_OfStoreAndCurrentStores()
     {
         var certId = await InstallUserAsync();
 
@@ -90,7 +90,7 @@ public sealed class JobTests(ServiceFixture service)
     }
 
     [Fact]
-    public async Task Job06_ReadCertificate_ById_List_Unknown_NullList()
+    public async Task ReadCertificate_ById_List_Unknown_NullList()
     {
         var certId = await InstallUserAsync();
 
@@ -106,7 +106,7 @@ public sealed class JobTests(ServiceFixture service)
     }
 
     [Fact]
-    public async Task Job07_InstallCertificate_AndPfx_WrongPassword()
+    public async Task InstallCertificate_AndPfx_WrongPassword()
     {
         var ca = Assert.Single(await _client.SetCertAsync(Pki.Ca.RawData));
         Assert.Equal(Pki.Ca.Thumbprint, ca.Thumbprint, ignoreCase: true);
@@ -120,7 +120,7 @@ public sealed class JobTests(ServiceFixture service)
     }
 
     [Fact]
-    public async Task Job08_ParseCertificate_DoesNotInstall()
+    public async Task ParseCertificate_DoesNotInstall()
     {
         using var parsed = new CertificateRequest("CN=Parsed Only", ECDsa.Create(), HashAlgorithmName.SHA256)
             .CreateSelfSigned(DateTimeOffset.UtcNow, DateTimeOffset.UtcNow.AddDays(1));
@@ -133,7 +133,7 @@ public sealed class JobTests(ServiceFixture service)
     }
 
     [Fact]
-    public async Task Job09_DetachedSignature_VerifiesLocally_UnknownCert()
+    public async Task DetachedSignature_VerifiesLocally_UnknownCert()
     {
         var signature = await SignAsync(Data, await InstallUserAsync());
 
@@ -146,7 +146,7 @@ public sealed class JobTests(ServiceFixture service)
     }
 
     [Fact]
-    public async Task Job10_AttrCertSignature_DerAndBase64()
+    public async Task AttrCertSignature_DerAndBase64()
     {
         var certId = await InstallUserAsync();
         var attrCert = Pki.AttributeCertificate("Инженер", "12345678901", 10);
@@ -162,7 +162,7 @@ public sealed class JobTests(ServiceFixture service)
     }
 
     [Fact]
-    public async Task Job11_SesSignature()
+    public async Task SesSignature()
     {
         var signature = await ReadAsync(await _client.CreateSesSignatureAsync(new MemoryStream(Data),
             new SesCertInfo { ID = "42", Surname = "Иванов", GivenName = "Иван", Organization = "Org", Country = "RU" }));
@@ -174,7 +174,7 @@ public sealed class JobTests(ServiceFixture service)
     }
 
     [Fact]
-    public async Task Job12_SignInfo_Forms_Attached_SignatureOnly_Tampered()
+    public async Task SignInfo_Forms_Attached_SignatureOnly_Tampered()
     {
         var certId = await InstallUserAsync();
         var signature = await SignAsync(Data, certId);
@@ -200,7 +200,7 @@ public sealed class JobTests(ServiceFixture service)
     }
 
     [Fact]
-    public async Task Job13_VerifySign()
+    public async Task VerifySign()
     {
         var signature = await SignAsync(Data, await InstallUserAsync());
 
@@ -209,7 +209,7 @@ public sealed class JobTests(ServiceFixture service)
     }
 
     [Fact]
-    public async Task Job14_RawSignature_AndItsCheck()
+    public async Task RawSignature_AndItsCheck()
     {
         var certId = await InstallUserAsync();
 
@@ -221,7 +221,7 @@ public sealed class JobTests(ServiceFixture service)
     }
 
     [Fact]
-    public async Task Job15_SignHash()
+    public async Task SignHash()
     {
         var hash = SHA256.HashData(Data);
 
@@ -231,7 +231,7 @@ public sealed class JobTests(ServiceFixture service)
     }
 
     [Fact]
-    public async Task Job16_ComputeHash_StreamAndBytes()
+    public async Task ComputeHash_StreamAndBytes()
     {
         var certId = await InstallUserAsync();
 
@@ -240,7 +240,7 @@ public sealed class JobTests(ServiceFixture service)
     }
 
     [Fact]
-    public async Task Job17_VerifyCertAndCrlSignature_OtherKeyInvalid()
+    public async Task VerifyCertAndCrlSignature_OtherKeyInvalid()
     {
         var caId = (await _client.SetCertAsync(Pki.Ca.RawData))[0].CertId;
         var otherId = (await _client.SetCertAsync(Pki.OtherCa.RawData))[0].CertId;
@@ -252,7 +252,7 @@ public sealed class JobTests(ServiceFixture service)
     }
 
     [Fact]
-    public async Task Job18_Encrypt_Recipients_Decrypt()
+    public async Task Encrypt_Recipients_Decrypt()
     {
         var senderId = await InstallUserAsync();
         var recipientId = await InstallUserAsync(Pki.Recipient);
@@ -265,7 +265,7 @@ public sealed class JobTests(ServiceFixture service)
     }
 
     [Fact]
-    public async Task Job19_ParseAttributeCertificate()
+    public async Task ParseAttributeCertificate()
     {
         var info = await _client.ParseAttributeCertificateAsync(Pki.AttributeCertificate("Инженер", "12345678901", 77));
 
@@ -276,7 +276,7 @@ public sealed class JobTests(ServiceFixture service)
     }
 
     [Fact]
-    public async Task Job20_XmlSignature_RoundTrip_TamperedFails()
+    public async Task XmlSignature_RoundTrip_TamperedFails()
     {
         var certId = await InstallUserAsync();
         var xml = Encoding.UTF8.GetBytes("<doc><part Id=\"p1\">Сумма: 100</part><part>другое</part></doc>");
@@ -293,7 +293,7 @@ public sealed class JobTests(ServiceFixture service)
     }
 
     [Fact]
-    public async Task Job21_Symmetric_EitherWayRound_Guards()
+    public async Task Symmetric_EitherWayRound_Guards()
     {
         var secret = RandomNumberGenerator.GetBytes(32);
 
@@ -309,7 +309,7 @@ public sealed class JobTests(ServiceFixture service)
     }
 
     [Fact]
-    public async Task Job22_NamedPipe()
+    public async Task NamedPipe()
     {
         var client = service.CreateClient($"pipe://{service.PipeName}");
 
@@ -324,7 +324,7 @@ public sealed class JobTests(ServiceFixture service)
     }
 
     [Fact]
-    public async Task Job23_DataLargerThanOneChunk()
+    public async Task DataLargerThanOneChunk()
     {
         var certId = await InstallUserAsync();
         var big = RandomNumberGenerator.GetBytes(9 * 1024 * 1024);
