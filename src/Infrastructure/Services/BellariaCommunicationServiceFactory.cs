@@ -12,16 +12,16 @@ namespace Briraria.Bellaria.Crypto.Client.Infrastructure.Services;
 internal sealed class BellariaCommunicationServiceFactory
 {
     private readonly ILoggerFactory _logFactory;
-    private readonly BellariaMessengerServiceFactory _chunkedMessageSenderFactory;
+    private readonly BellariaMessengerServiceFactory _messengerFactory;
     private readonly ConnectionPointLoaderService _conPointLoaderService;
 
     public BellariaCommunicationServiceFactory(
         ILoggerFactory logFactory,
-        BellariaMessengerServiceFactory chunkedMessageSenderFactory,
+        BellariaMessengerServiceFactory messengerFactory,
         ConnectionPointLoaderService conPointLoaderService)
     {
         _logFactory = logFactory ?? throw new ArgumentNullException(nameof(logFactory));
-        _chunkedMessageSenderFactory = chunkedMessageSenderFactory ?? throw new ArgumentNullException(nameof(chunkedMessageSenderFactory));
+        _messengerFactory = messengerFactory ?? throw new ArgumentNullException(nameof(messengerFactory));
         _conPointLoaderService = conPointLoaderService ?? throw new ArgumentNullException(nameof(conPointLoaderService));
     }
 
@@ -43,6 +43,6 @@ internal sealed class BellariaCommunicationServiceFactory
         ConnectionPointInfo cp = _conPointLoaderService.GetConnectionPointInfo(initStringInfo.ServerUrl!);
 
         return new BellariaCommunicationService(
-            logger, _chunkedMessageSenderFactory, initStringInfo.BuildInitString(), certStores, cp);
+            logger, _messengerFactory, initStringInfo.BuildInitString(), certStores, cp);
     }
 }
