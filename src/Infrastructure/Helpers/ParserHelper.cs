@@ -79,9 +79,10 @@ namespace Briraria.Bellaria.Crypto.Client.Infrastructure.Helpers
             }
 
             return value.Split(new[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries)
+                        .Select(line => line.Split('=', 2))
                         .ToDictionary(
-                            k => k.Split('=', 2)[0],
-                            k => k.Split('=', 2).ElementAtOrDefault(1) ?? string.Empty);
+                            pair => pair[0],
+                            pair => pair.ElementAtOrDefault(1) ?? string.Empty);
         }
 
         /// <summary>
